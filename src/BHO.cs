@@ -84,19 +84,16 @@ namespace DSAddOn
                         if (!string.IsNullOrEmpty(hdnDescription.getAttribute("value", 0)))
                         {
                             strDescription = hdnDescription.getAttribute("value", 0);
-                            strDescription = strDescription.Replace("'", "''");
                         }
                         string strFilename = "";
                         if (!string.IsNullOrEmpty(edtTitle.getAttribute("value", 0)))
                         {
                             strFilename = edtTitle.getAttribute("value", 0);
-                            strFilename = strFilename.Replace("'", "''");
                         }
                         string strLinkURL = "";
                         if (!string.IsNullOrEmpty(lblTitle.getAttribute("value", 0)))
                         {
                             strLinkURL = lblTitle.getAttribute("value", 0);
-                            strLinkURL = strLinkURL.Replace("'", "''");
                         }
 
                         string strCategoryId = hdnCategoryId.getAttribute("value", 0);
