@@ -53,15 +53,15 @@ namespace DSAddOn
                     {
                         IHTMLElement hdnUniqueId = ((IHTMLElement)this._webBrowser2.Document.getElementById("hdnUniqueId")) as IHTMLElement;
                         string strUniqueId = hdnUniqueId.getAttribute("value", 0);
-                        string[] uniqueIdArray = strUniqueId.Substring(0, strUniqueId.Length - 1).Split(',');
+                        string[] uniqueIdArray = strUniqueId.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                         IHTMLElement hdnCategoryIdList = ((IHTMLElement)this._webBrowser2.Document.getElementById("hdnCategoryIdList")) as IHTMLElement;
                         string strCategoryId = hdnCategoryIdList.getAttribute("value", 0);
-                        string[] categoryIdArray = strCategoryId.Substring(0, strCategoryId.Length - 1).Split(',');
+                        string[] categoryIdArray = strCategoryId.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                         IHTMLElement hdnCategoryName = ((IHTMLElement)this._webBrowser2.Document.getElementById("hdnCategoryName")) as IHTMLElement;
                         string strCategoryName = hdnCategoryName.getAttribute("value", 0);
-                        string[] categoryNameArray = strCategoryName.Substring(0, strCategoryName.Length - 1).Split(',');
+                        string[] categoryNameArray = strCategoryName.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                         for (var j = 0; j < categoryIdArray.Length; j++)
                         {
@@ -174,15 +174,15 @@ namespace DSAddOn
                     {
                     IHTMLElement hdnUniqueId = ((IHTMLElement)this._webBrowser2.Document.getElementById("hdnUniqueId")) as IHTMLElement;
                     string strUniqueId = hdnUniqueId.getAttribute("value", 0);
-                    string[] uniqueIdArray = strUniqueId.Substring(0, strUniqueId.Length - 1).Split(',');
+                    string[] uniqueIdArray = strUniqueId.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                     IHTMLElement hdnCategoryId = ((IHTMLElement)this._webBrowser2.Document.getElementById("hdnCategoryIdList")) as IHTMLElement;
                     string strCategoryId = hdnCategoryId.getAttribute("value", 0);
-                    string[] categoryIdArray = strCategoryId.Substring(0, strCategoryId.Length - 1).Split(',');
+                    string[] categoryIdArray = strCategoryId.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                     IHTMLElement hdnCategoryName = ((IHTMLElement)this._webBrowser2.Document.getElementById("hdnCategoryName")) as IHTMLElement;
                     string strCategoryName = hdnCategoryName.getAttribute("value", 0);
-                    string[] categoryNameArray = strCategoryName.Substring(0, strCategoryName.Length - 1).Split(',');
+                    string[] categoryNameArray = strCategoryName.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                     for (var j = 0; j < categoryIdArray.Length; j++)
                     {
@@ -191,7 +191,7 @@ namespace DSAddOn
 
                     }
                     IHTMLElement txtSearch = ((IHTMLElement)this._webBrowser2.Document.getElementById("textSearch")) as IHTMLElement;
-                    if (txtSearch.getAttribute("value", 0) != "")
+                    if (categoryList != null && txtSearch.getAttribute("value", 0) != "")
                     {
                         categoryList.innerHTML = "";
                         DataTable dt = new SqlliteConnectivity().SearchCategory(txtSearch.getAttribute("value", 0), Convert.ToInt32(hdnUserId.getAttribute("value", 0)), wantPublic);
@@ -223,6 +223,7 @@ namespace DSAddOn
                 {
                     IHTMLElement txtUserName = ((IHTMLElement)this._webBrowser2.Document.getElementById("txtUserName")) as IHTMLElement;
                     new SqlliteConnectivity().saveLoginData(Convert.ToInt32(hdnUserId.getAttribute("value", 0)), txtUserName.getAttribute("value", 0));
+                    hdnUserId.setAttribute("value", new SqlliteConnectivity().getLoginValue(), 1);
                     IHTMLElement hdnImage = ((IHTMLElement)this._webBrowser2.Document.getElementById("dragfile-area")) as IHTMLElement;
                     IHTMLElement divLoggedOut = ((IHTMLElement)this._webBrowser2.Document.getElementById("divLoggedOut")) as IHTMLElement;
                     hdnImage.style.display = "inline";

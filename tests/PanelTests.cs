@@ -128,6 +128,7 @@ namespace DSAddOn.Tests
         {
             Type("txtUserName", "anna");
             Click("btnLogin");
+            Assert.Equal("1", Value("hdnUserID"));
             Assert.Equal("display: inline", Display("dragfile-area"));
             Assert.Equal("display: none", Display("divLoggedOut"));
             Assert.Equal(1, new SqlliteConnectivity().getLoginValue());
@@ -186,6 +187,10 @@ namespace DSAddOn.Tests
             Assert.Equal("Travel", browser.Document.getElementById("1").getAttribute("name"));
             Assert.Null(browser.Document.getElementById("2"));
             Assert.Equal("", Value("textSearch"));
+            Click("btnDrop");
+            Categories("", "", "");
+            Search("Foo");
+            Assert.Equal("Food", browser.Document.getElementById("2").getAttribute("name"));
         }
 
         [Fact]
@@ -198,6 +203,11 @@ namespace DSAddOn.Tests
             Assert.Equal("display: none", Display("__dsModal"));
             Assert.Equal("", Value("txtDescription"));
             Assert.Equal(1, new SqlliteConnectivity().SearchObjectTrackerByUrl(1, browser.Document.url));
+            Click("btnDrop");
+            Categories("", "", "");
+            Type("hdnCategoryId", "2,");
+            Click("btnSave");
+            Assert.Equal(2, messages.Count);
         }
 
         [Fact]
