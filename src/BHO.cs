@@ -24,24 +24,24 @@ namespace DSAddOn
             HTMLDocument temp = this._webBrowser2.Document;
             if (e.srcElement.id.ToString().ToLower() == "btndrop")
             {
-                int value = SaveTempFile("1", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
+                SaveTempFile("1", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
                 
             }
             if (e.srcElement.id.ToString().ToLower() == "divpublic")
             {
-                int value = SaveTempFile("1", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
+                SaveTempFile("1", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
             }
             if (e.srcElement.id.ToString().ToLower() == "divprivate")
             {
-                int value = SaveTempFile("0", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
+                SaveTempFile("0", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
             }
             if (e.srcElement.id.ToString().ToLower() == "public12")
             {
-                int value = SaveTempFile("1", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
+                SaveTempFile("1", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
             }
             if (e.srcElement.id.ToString().ToLower() == "private12")
             {
-                int value = SaveTempFile("0", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
+                SaveTempFile("0", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
             }
             if (e.srcElement.id.ToString().ToLower() == "btnsave")
             {

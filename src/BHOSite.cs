@@ -50,11 +50,10 @@ namespace DSAddOn
             ((HTMLDocumentEvents2_Event)document).onclick += this.ClickEventHandler;
         }
 
-        private int SaveTempFile(string publicOrPrivate, int userId, IHTMLElement hdnStatus)
+        private void SaveTempFile(string publicOrPrivate, int userId, IHTMLElement hdnStatus)
         {
             File.WriteAllText(TempFile, publicOrPrivate + "," + userId);
             hdnStatus.setAttribute("value", "0", 1);
-            return 1;
         }
 
         [ComRegisterFunction]
