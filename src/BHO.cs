@@ -21,7 +21,7 @@ namespace DSAddOn
                 wantPublic = 1;
             }
             IHTMLElement hdnUserId = (((IHTMLElement)this._webBrowser2.Document.getElementById("hdnUserID")) as IHTMLElement);
-            HTMLDocument temp = this._webBrowser2.Document;
+            HTMLDocument document = this._webBrowser2.Document;
             if (e.srcElement.id.ToString().ToLower() == "btndrop")
             {
                 SaveTempFile("1", Convert.ToInt32(hdnUserId.getAttribute("value", 0)), hdnStatus);
@@ -99,7 +99,7 @@ namespace DSAddOn
                         string strCategoryId = hdnCategoryId.getAttribute("value", 0);
                         string[] categoryIdArray = strCategoryId.Substring(0, strCategoryId.Length - 1).Split(',');
 
-                        int objectTrackerId = new SqlliteConnectivity().saveObjectTracker(Convert.ToInt32(hdnUserId.getAttribute("value", 0)), Convert.ToInt32(hdnValueId.getAttribute("value", 0)), fileName.getAttribute("value", 0), wantPublic, temp.url, strDescription, hdnType.getAttribute("value", 0), strFilename, strLinkURL, hdnLinkURL.getAttribute("value", 0), hdnDate.getAttribute("value", 0));
+                        int objectTrackerId = new SqlliteConnectivity().saveObjectTracker(Convert.ToInt32(hdnUserId.getAttribute("value", 0)), Convert.ToInt32(hdnValueId.getAttribute("value", 0)), fileName.getAttribute("value", 0), wantPublic, document.url, strDescription, hdnType.getAttribute("value", 0), strFilename, strLinkURL, hdnLinkURL.getAttribute("value", 0), hdnDate.getAttribute("value", 0));
                         new SqlliteConnectivity().DeleteCategoryMappingTable(objectTrackerId, wantPublic);
                         for (var j = 0; j < categoryIdArray.Length; j++)
                         {
@@ -107,18 +107,18 @@ namespace DSAddOn
                         }
 
                         MessageBox.Show("Saved successfully!");
-                        IHTMLElement divModel1 = ((IHTMLElement)this._webBrowser2.Document.getElementById("__dsModal")) as IHTMLElement;
-                        divModel1.style.display = "none";
+                        IHTMLElement divModal = ((IHTMLElement)this._webBrowser2.Document.getElementById("__dsModal")) as IHTMLElement;
+                        divModal.style.display = "none";
                         hdnDescription.setAttribute("value", "", 1);
                     }
                 }
             }
             if (e.srcElement.id.ToString().ToLower() == "btnpopupclose")
             {
-                IHTMLElement divModel2 = ((IHTMLElement)this._webBrowser2.Document.getElementById("__dsModal")) as IHTMLElement;
+                IHTMLElement divModal = ((IHTMLElement)this._webBrowser2.Document.getElementById("__dsModal")) as IHTMLElement;
                 IHTMLElement hdnDescription = ((IHTMLElement)this._webBrowser2.Document.getElementById("txtDescription")) as IHTMLElement;
                 hdnDescription.setAttribute("value", "", 1);
-                divModel2.style.display = "none";
+                divModal.style.display = "none";
             }
             if (e.srcElement.id.ToString().ToLower() == "btndreamsaver")
             {
@@ -149,10 +149,10 @@ namespace DSAddOn
             }
             if (e.srcElement.id.ToString().ToLower() == "dreamsaverpage")
             {
-                int getValueId1 = new SqlliteConnectivity().SearchObjectTrackerByUrl(Convert.ToInt32(hdnUserId.getAttribute("value", 0)), temp.url);
+                int savedCount = new SqlliteConnectivity().SearchObjectTrackerByUrl(Convert.ToInt32(hdnUserId.getAttribute("value", 0)), document.url);
                 IHTMLElement dreamSaverPage = ((IHTMLElement)this._webBrowser2.Document.getElementById("dreamSaverPage")) as IHTMLElement;
                 IHTMLElement captureImage = ((IHTMLElement)this._webBrowser2.Document.getElementById("captureImage")) as IHTMLElement;
-                if (getValueId1 > 0)
+                if (savedCount > 0)
                 {
                     MessageBox.Show("This Page already saved");
                     dreamSaverPage.style.display = "inline";
@@ -240,8 +240,8 @@ namespace DSAddOn
                     DataTable dt = new SqlliteConnectivity().GetObjectTracker(Convert.ToInt32(hdnboxId.getAttribute("value", 0)));
                     if (dt.Rows.Count > 0)
                     {
-                        IHTMLElement txtTitle = ((IHTMLElement)this._webBrowser2.Document.getElementById("txtDescription")) as IHTMLElement;
-                        txtTitle.setAttribute("value", dt.Rows[0]["description"], 1);
+                        IHTMLElement txtDescription = ((IHTMLElement)this._webBrowser2.Document.getElementById("txtDescription")) as IHTMLElement;
+                        txtDescription.setAttribute("value", dt.Rows[0]["description"], 1);
                         IHTMLElement lblTitle = ((IHTMLElement)this._webBrowser2.Document.getElementById("lblTitle")) as IHTMLElement;
                         lblTitle.setAttribute("value", dt.Rows[0]["title"], 1);
                        
